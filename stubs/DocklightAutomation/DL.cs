@@ -98,11 +98,11 @@ public class DL
 
     public void PumpCommData()
     {
-        byte[] data = new byte[4096];
         foreach (Bus bus in buses.Values)
         {
             if (!bus.Stream.DataAvailable)
                 continue;
+            byte[] data = new byte[4096];
             string text = Encoding.UTF8.GetString(data, 0, bus.Stream.Read(data));
             bus.Window.Add("[RX] " + text);
             // Kept until matched, so that an answer split over several reads still matches.
