@@ -76,12 +76,9 @@ namespace ConsoleApplication1
                     System.Console.WriteLine("Sequence sent. Waiting for response...");
                     System.Console.WriteLine();
 
-                    // Wait for response, cancel when there is any.
+                    // Wait for response, cancel when there is any, or on Esc.
                     bool responseReceived = false;
-                    // Spins until GetReceiveComments returns non-empty text, with no timeout or
-                    // key check, so if the device never answers the program hangs here and Esc is
-                    // not read.
-                    while (!responseReceived)
+                    while (!responseReceived && keypress.Key != ConsoleKey.Escape)
                     {
                         dlObj.PumpCommData();
                         String result = dlObj.GetReceiveComments();
@@ -89,6 +86,10 @@ namespace ConsoleApplication1
                         {
                             responseReceived = true;
                             System.Console.WriteLine(result);
+                        }
+                        else if (System.Console.KeyAvailable)
+                        {
+                            keypress = System.Console.ReadKey(true);
                         }
                     }
 

@@ -14,7 +14,7 @@ namespace ConsoleApplication1.Tests;
 // One class, so that no two tests hold port 10001 at once.
 public class ProgramTests
 {
-    static readonly string Debug = Path.GetFullPath(AppContext.BaseDirectory + "../../../../src/bin/Debug");
+    static readonly string Debug = AppContext.BaseDirectory + "../../../../src/bin/Debug";
 
     // The device on bus A: echoes what it receives.
     static TcpListener Device()
@@ -68,6 +68,8 @@ public class ProgramTests
             // One receive comment a Space: each is forgotten once read.
             Assert.Equal(2, Regex.Matches(output, "Device answered \"Hello World\"").Count);
             Assert.Matches(@"(\[TX\] Hello World\s+\[RX\] Hello World\s+){2}-", output);
+            // Accepting no more, the device never answers: Esc ends the wait.
+            Run(Debug, "Esc to exit|Waiting", " ", "\u001b");
         }
     }
 

@@ -20,9 +20,9 @@ public class DL
     }
 
     int errorNo;
-    string errorDescription = "";
+    string errorDescription;
     string receiveComments = "";
-    string[][] project = new string[0][];
+    string[][] project;
     readonly Dictionary<string, Bus> buses = new Dictionary<string, Bus>();
 
     void SetError(int no, string description)
